@@ -1029,3 +1029,14 @@ public class LevelManager : Photon.MonoBehaviour
     #endregion
 
 }
+
+/// <summary>
+/// Starts the connection to the game server for MenuManager.
+/// </summary>
+public class NetworkManager : MonoBehaviour
+{
+    public void Connect()
+    {
+        PhotonNetwork.ConnectUsingSettings(GameManager.singleton.Version);
+    }
+}

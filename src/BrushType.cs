@@ -1,0 +1,11 @@
+public enum BrushType
+{
+    Pen,
+    Eraser,
+    Fill,
+    Box,
+    Circle,
+    Line,
+    Bomb,
+    Voiting
+}

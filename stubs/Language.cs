@@ -1,0 +1,92 @@
+// Stand-in for the outside localisation asset: reads the texts of src/Resources/Languages/ (KEY=text lines).
+using System;
+using System.Collections.Generic;
+using System.IO;
+
+public enum LanguageCode
+{
+    EN,
+    RU
+}
+
+public static class Language
+{
+    private static readonly Dictionary<string, Dictionary<string, string>> files = new Dictionary<string, Dictionary<string, string>>();
+    private static readonly object filesLock = new object();
+
+    public static string Get(string key)
+    {
+        return Lookup(CurrentLanguage().ToString() + ".txt", key);
+    }
+
+    public static string Get(string key, string sheet)
+    {
+        return Lookup(CurrentLanguage().ToString() + "_" + sheet + ".txt", key);
+    }
+
+    public static void SwitchLanguage(string code)
+    {
+        LanguageCode parsed;
+        if (!Enum.TryParse(code, true, out parsed) || !Enum.IsDefined(typeof(LanguageCode), parsed))
+        {
+            parsed = LanguageCode.EN;
+        }
+        UnityEngine.PlayerPrefs.SetString("language", parsed.ToString());
+        UnityEngine.PlayerPrefs.Save();
+    }
+
+    public static LanguageCode CurrentLanguage()
+    {
+        string code = UnityEngine.PlayerPrefs.GetString("language", "EN");
+        LanguageCode parsed;
+        if (code != null && Enum.TryParse(code, true, out parsed) && Enum.IsDefined(typeof(LanguageCode), parsed))
+        {
+            return parsed;
+        }
+        return LanguageCode.EN;
+    }
+
+    private static string Lookup(string fileName, string key)
+    {
+        if (key == null)
+        {
+            return null;
+        }
+        Dictionary<string, string> texts = Load(fileName);
+        string text;
+        if (texts.TryGetValue(key, out text))
+        {
+            return text;
+        }
+        return key;
+    }
+
+    private static Dictionary<string, string> Load(string fileName)
+    {
+        lock (filesLock)
+        {
+            Dictionary<string, string> texts;
+            if (files.TryGetValue(fileName, out texts))
+            {
+                return texts;
+            }
+            texts = new Dictionary<string, string>();
+            string path = Path.Combine(AppContext.BaseDirectory, "Resources", "Languages", fileName);
+            if (File.Exists(path))
+            {
+                foreach (string rawLine in File.ReadAllLines(path))
+                {
+                    string line = rawLine.TrimEnd('\r');
+                    int eq = line.IndexOf('=');
+                    if (eq <= 0)
+                    {
+                        continue;
+                    }
+                    texts[line.Substring(0, eq).Trim()] = line.Substring(eq + 1);
+                }
+            }
+            files[fileName] = texts;
+            return texts;
+        }
+    }
+}
