@@ -27,7 +27,7 @@ public static class Scenes
         "ControllPanel:tControll,tMenu,tMovement,tChat,tDraw,tErase,tSMS;" +
         "LobbyPanel:RoomName,serverListContent;" +
         "GamePanel:tPlayerInRoom,infoPlayersInRoom,Theme,tTheme,MSG,Timer,ServerBTPanel,MinPlayerInfoPanel,IventPanel," +
-        "ColorPanel,ClearPanel,TutorialPanel,UIControll,KeyBoardChat,DiamondsText,BtOpt,BtChat,ScoreFinalPanel,DiamondFinalPanel;" +
+        "ColorPanel,ClearPanel,KeyBoardChat,DiamondsText,BtOpt,BtChat,ScoreFinalPanel,DiamondFinalPanel;" +
         "Timer:TimerText;ServerBTPanel:tStartGameBT;MinPlayerInfoPanel:tInfoStart;IventPanel:iColorBT;ClearPanel:tBomb;" +
         "ScoreFinalPanel:scoreFinal;DiamondFinalPanel:diamondFinal;" +
         "TutorialPanel:tSelectColor,tSelectPen,tForStartPaint,tSelectErase,tForStartErase,tSelectBox,tForStartBox,tUndo,tFinishTutor,tSkip,tUname";
@@ -67,6 +67,8 @@ public static class Scenes
         gm.PlayerTutor = tutor;
 
         Dictionary<string, Transform> places = new Dictionary<string, Transform>();
+        Transform tutorialUI = new GameObject("TutorialUI").transform;
+        places["TutorialPanel"] = places["UIControll"] = tutorialUI;
         foreach (string group in MenuLayout.Split(';'))
         {
             string[] parts = group.Split(':');
@@ -235,7 +237,7 @@ public static class Scenes
     static IEnumerable<FieldInfo> Fields(object c)
     {
         return c.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly)
-            .Where(f => typeof(Object).IsAssignableFrom(f.FieldType.IsArray ? f.FieldType.GetElementType() : f.FieldType));
+            .Where(f => typeof(Object).IsAssignableFrom(f.FieldType.IsArray ? f.FieldType.GetElementType() : f.FieldType) && f.FieldType != typeof(Player));
     }
 
     static void FillAll(Component c)

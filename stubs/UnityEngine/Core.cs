@@ -607,7 +607,7 @@ namespace UnityEngine
             bool wasLoading = loading;
             loading = true;
             GameObject copy = CopyTree(source, map);
-            foreach (Component c in map.Values.OfType<Component>().Where(c => !(c is Transform)))
+            foreach (Component c in map.Values.OfType<Component>().Where(c => !(c is Transform)).ToArray())
             {
                 for (Type t = c.GetType(); t != typeof(Component); t = t.BaseType)
                 {
