@@ -224,6 +224,7 @@ public static class Commands
         {
             PhotonView view = p.GetComponent<PhotonView>();
             Console.WriteLine("player " + (view.owner != null ? view.owner.ToString() : p.name) + (view.isMine ? " (own)" : string.Empty)
+                + " " + p.GetComponent<SkinnedMeshRenderer>().material.mainTexture.name
                 + " at " + p.transform.position + " facing " + p.transform.forward + " points " + p.Points);
         }
     }

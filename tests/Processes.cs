@@ -105,6 +105,6 @@ public sealed class Proc : IDisposable
     {
         if (!process.HasExited)
             process.Kill(true);
-        process.Dispose();
+        process.WaitForExit();
     }
 }

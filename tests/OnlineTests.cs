@@ -1,0 +1,187 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Threading;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>The online jobs: a game server and start-program players, as the README starts them.</summary>
+public class OnlineTests
+{
+    /// <summary>The output of one `show`, complete.</summary>
+    static string Show(Proc p)
+    {
+        int from = p.Output.Length;
+        p.Send("show", "get Application.loadedLevelName");
+        return p.WaitFor("Application.loadedLevelName = ", from);
+    }
+
+    /// <summary>Shows again until the text is there.</summary>
+    static string ShowUntil(Proc p, string text, double seconds = 40)
+    {
+        DateTime end = DateTime.Now.AddSeconds(seconds);
+        string shown = Show(p);
+        while (!shown.Contains(text) && DateTime.Now < end)
+        {
+            Thread.Sleep(500);
+            shown = Show(p);
+        }
+        Assert.Contains(text, shown);
+        return shown;
+    }
+
+    static Proc Join(int port, string name, int count, params string[] before)
+    {
+        Proc p = Proc.Player(Proc.NewFolder(), port);
+        p.Send("GameManager.OnNickEditEnd " + name, "GameManager.BTControllClose");
+        p.Send(before);
+        p.Send("GameManager.BTPlay");
+        ShowUntil(p, "Players: " + count + "/12");
+        return p;
+    }
+
+    [Fact]
+    public void PlayersMeetChatLeaveAndPlayAgain()
+    {
+        int port;
+        using (Proc server = Proc.Server(out port))
+        using (Proc ann = Join(port, "Ann", 1))
+        using (Proc bob = Join(port, "Bob", 2, "ZPlayerPrefs.SetInt diamond 5", "GameManager.BTShop", "GameManager.NextSkin", "GameManager.BuySkin"))
+        {
+            string shown = ShowUntil(ann, "player Bob skin1");
+            Assert.Contains("player Ann (own) skin0", shown);
+            Assert.Contains("(sound) fxDoor", ann.Output);
+            Assert.Contains("Theme: ", shown);
+            Assert.Contains("tInfoStart: ", shown);
+
+            bob.Send("Chat.BTSend hello there", "Chat.BTSendEndEdit " + new string('x', 60));
+            ShowUntil(ann, "Message: [Bob] " + new string('x', 50) + "\n");
+            Assert.Contains("Message: [Bob] hello there (green)", ShowUntil(bob, "(green)"));
+            ann.Send("key Return");
+            Assert.Contains("(typing)", Show(ann));
+            ann.Send("Chat.PCChat typed line");
+            ShowUntil(bob, "Message: [Ann] typed line");
+            Thread.Sleep(13500);
+            Assert.DoesNotContain("Message", Show(bob));
+
+            bob.Send("GameManager.BTEsc");
+            ShowUntil(bob, "level: AfterGame");
+            shown = ShowUntil(ann, "Players: 1/12");
+            Assert.DoesNotContain("player Bob", shown);
+
+            bob.Send("GameManager.BTPlay");
+            ShowUntil(bob, "Players: 2/12");
+            ShowUntil(ann, "player Bob");
+
+            ann.Send("GameManager.BTOpenEscPanel", "key Return");
+            ShowUntil(ann, "level: AfterGame");
+            shown = ShowUntil(bob, "Players: 1/12");
+            Assert.Contains("ServerBTPanel", shown);
+
+            server.Dispose();
+            ShowUntil(bob, "level: AfterGame");
+        }
+    }
+
+    [Fact]
+    public void FourPlayersPlayARoundVoteAndSaveTheWinningPicture()
+    {
+        int port;
+        using (Proc server = Proc.Server(out port))
+        using (Proc p1 = Join(port, "P1", 1))
+        using (Proc p2 = Join(port, "P2", 2))
+        using (Proc p3 = Join(port, "P3", 3))
+        {
+            Assert.Contains("tInfoStart: ", Show(p1));
+            p1.Send("key T");
+            using (Proc p4 = Join(port, "P4", 4))
+            {
+                Proc[] all = { p1, p2, p3, p4 };
+                string theme = Regex.Match(ShowUntil(p1, "Next round in"), @"Theme: (\S+) \(green\)").Groups[1].Value;
+                Assert.All(all, p => ShowUntil(p, "Theme: " + theme));
+                Assert.DoesNotContain("tInfoStart: ", Show(p4));
+
+                p1.Send("LevelManager.StartCountdown 0");
+                foreach (Proc p in all)
+                    ShowUntil(p, "TextPlanes3: P4");
+                Assert.Contains("(sound) fxStart", p4.Output);
+                foreach (Proc p in all)
+                    p.Send("press");
+                Thread.Sleep(1200);
+                foreach (Proc p in all)
+                    p.Send("release");
+                int from = p2.Output.Length;
+                p2.Send("key Alpha5", "wait 1.2", "look 3 3", "press", "wait 1", "look 8 8", "wait 0.3", "release", "get Draw.textureNew");
+                string p2canvas = Regex.Match(p2.WaitFor("Draw.textureNew = ", from), @"Draw.textureNew = (48x48 non-white \d+)").Groups[1].Value;
+                Assert.NotEqual("48x48 non-white 4", p2canvas);
+                ShowUntil(p1, "canvas Plane1: " + p2canvas);
+
+                p1.Send("LevelManager.SetTR 0");
+                ShowUntil(p3, "LobbyPlanesText3: P4");
+                p1.Send("look 37 0");
+                p2.Send("look 37 0");
+                p3.Send("look -37 0");
+                p4.Send("look -56.31 0");
+                foreach (Proc p in all)
+                    p.Send("press", "wait 1", "release");
+                for (int i = 0; i < 100 && Regex.Matches(p1.Output, "fxCoin").Count < 4; i++)
+                    Thread.Sleep(100);
+                Assert.Matches(@"player P2 skin0 at .* points 3\n", Show(p1));
+                foreach (Proc p in new[] { p2, p3, p4 })
+                {
+                    from = p.Output.Length;
+                    p.Send("LevelManager.SetTV 0", "get Application.loadedLevelName");
+                    p.WaitFor("loadedLevelName", from);
+                }
+                p1.Send("LevelManager.SetTV 0");
+                string won = ShowUntil(p2, "WinnerText: P2");
+                Assert.Contains("scoreFinal: +3", won);
+                Assert.Contains("DiamondsText: 1", won);
+                Assert.Contains("(sound) fxWinner", p2.Output);
+                Assert.Contains("(sound) fxEnd", p1.Output);
+
+                ShowUntil(p1, "Next round in", 20);
+                Assert.DoesNotContain("scoreFinal", Show(p2));
+                p2.Send("GameManager.BTEsc", "GameManager.BTGallery");
+                string gallery = ShowUntil(p2, "level: AfterGame");
+                Assert.Contains("ThemeGallery: " + theme, gallery);
+                Assert.Contains("ScoreInGallery: 3", gallery);
+                Assert.Contains("canvas GalleryPlane: " + p2canvas, gallery);
+            }
+        }
+    }
+
+    [Fact]
+    public void BadPicturesFromTheNetworkAreIgnored()
+    {
+        int port;
+        using (Proc server = Proc.Server(out port))
+        using (Proc ann = Join(port, "Ann", 1))
+        {
+            Environment.SetEnvironmentVariable("PHOTON_SERVER", "localhost:" + port);
+            PhotonNetwork.ConnectUsingSettings("1.0");
+            for (int i = 0; i < 200 && PhotonNetwork.room == null; i++)
+            {
+                Engine.Frame(0.04f);
+                Thread.Sleep(20);
+                if (PhotonNetwork.connected && PhotonNetwork.connectionStateDetailed != ClientState.Joining && PhotonNetwork.room == null)
+                    PhotonNetwork.JoinRandomRoom();
+            }
+            GameObject fake = new GameObject("fake");
+            PhotonView view = fake.AddComponent<PhotonView>();
+            view.viewID = 1001;
+            view.RPC("syncPics", PhotonTargets.Others, 0, new byte[] { 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12, 13, 14, 15, 16, 17, 18, 19, 20, 21, 22, 23, 24, 25 });
+            view.RPC("syncPics", PhotonTargets.Others, 0, new Texture2D(64, 64).EncodeToPNG());
+            Engine.Frame(0.04f);
+            Thread.Sleep(500);
+            PhotonNetwork.Disconnect();
+            UnityEngine.Object.Destroy(fake);
+            int from = ann.Output.Length;
+            ann.Send("get Draw.textureNew");
+            Assert.Contains("Draw.textureNew = 48x48 non-white 0", ann.WaitFor("Draw.textureNew", from));
+        }
+    }
+}
