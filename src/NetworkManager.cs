@@ -509,8 +509,6 @@ public class LevelManager : Photon.MonoBehaviour
                     {
                         startTimeVoiting = (float)PhotonNetwork.time + TimeForVoiting;
 
-                        localPlayer.savePoints += localPlayer.Points;
-
                         LobbyPlanes[0].SetActive(false);
                         LobbyPlanes[1].SetActive(false);
                         LobbyPlanes[2].SetActive(false);
@@ -819,6 +817,10 @@ public class LevelManager : Photon.MonoBehaviour
     {
         AudioManager.instance.PlaySound2D(fxCoin);
         GetPlayer(id).Points++;
+        if (GetPlayer(id) == localPlayer)
+        {
+            localPlayer.savePoints++;
+        }
     }
 
     #endregion

@@ -130,12 +130,6 @@ public class OnlineTests
                 for (int i = 0; i < 100 && Regex.Matches(p1.Output, "fxCoin").Count < 4; i++)
                     Thread.Sleep(100);
                 Assert.Matches(@"player P2 skin0 at .* points 3\n", Show(p1));
-                foreach (Proc p in new[] { p2, p3, p4 })
-                {
-                    from = p.Output.Length;
-                    p.Send("LevelManager.SetTV 0", "get Application.loadedLevelName");
-                    p.WaitFor("loadedLevelName", from);
-                }
                 p1.Send("LevelManager.SetTV 0");
                 string won = ShowUntil(p2, "WinnerText: P2");
                 Assert.Contains("scoreFinal: +3", won);
@@ -149,6 +143,7 @@ public class OnlineTests
                 string gallery = ShowUntil(p2, "level: AfterGame");
                 Assert.Contains("ThemeGallery: " + theme, gallery);
                 Assert.Contains("ScoreInGallery: 3", gallery);
+                Assert.Contains("images: CoinsGallery0, CoinsGallery1, CoinsGallery2\n", gallery);
                 Assert.Contains("canvas GalleryPlane: " + p2canvas, gallery);
             }
         }
