@@ -151,6 +151,19 @@ public class MenuTests
     }
 
     [Fact]
+    public void LoadingShowsTheConnectionStateAndTheGalleryPlaneIsFoundAgainAfterLeaving()
+    {
+        string folder = Proc.NewFolder();
+        File.WriteAllBytes(Path.Combine(folder, "scr-5-3-2026-12-18_10-00-00.png"), new Texture2D(48, 48).EncodeToPNG());
+        string output = Proc.Run(folder, "set MenuManager.Loading true", "show", "MenuManager.Play", "wait 0.5",
+            "GameManager.BTGallery", "show");
+        Assert.Contains("LoadingText: PeerCreated", output);
+        string[] shows = output.Split("level: ");
+        Assert.StartsWith("AfterGame", shows[2]);
+        Assert.Contains("canvas GalleryPlane: 48x48", shows[2]);
+    }
+
+    [Fact]
     public void DraggingTurnsTheMenuModel()
     {
         string output = Proc.Run(Proc.NewFolder(), "get Look.transform", "press", "look 20 0", "look 20 0", "release", "get Look.transform");
