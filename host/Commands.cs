@@ -1,7 +1,6 @@
 // The start program's typed commands (see README): calls, set, get, key, press, release, look,
 // wait, show, quit.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
@@ -73,10 +72,8 @@ public static class Commands
         for (int i = 0; i < ps.Length; i++)
             args[i] = Parse(ps[i].ParameterType, ref rest, i == ps.Length - 1);
         object result = m.Invoke(m.IsStatic ? null : Target(type), args);
-        if (m.ReturnType != typeof(void) && !(result is IEnumerator))
+        if (m.ReturnType != typeof(void))
             Console.WriteLine(Describe(result));
-        if (result is IEnumerator)
-            ((MonoBehaviour)Target(type)).StartCoroutine((IEnumerator)result);
     }
 
     static void Access(bool set, string rest)

@@ -45,11 +45,6 @@ namespace UnityEngine
             return RuntimeHelpers.GetHashCode(this);
         }
 
-        public override string ToString()
-        {
-            return name + " (" + GetType().Name + ")";
-        }
-
         internal Object CopyOf()
         {
             return (Object)MemberwiseClone();
@@ -481,7 +476,6 @@ namespace UnityEngine
             int first = objects.Count;
             loading = true;
             Application.loadedLevelName = name;
-            Application.loadedLevel = sceneNames.IndexOf(name);
             scenes[name]();
             loading = false;
             foreach (GameObject go in objects.Skip(first).ToArray())

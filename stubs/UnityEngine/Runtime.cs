@@ -36,7 +36,6 @@ namespace UnityEngine
     public static class Application
     {
         public static string loadedLevelName = string.Empty;
-        public static int loadedLevel = -1;
         public static int targetFrameRate;
 
         public static string persistentDataPath
@@ -111,11 +110,6 @@ namespace UnityEngine
         {
             Values[key] = kind + value;
             Save();
-        }
-
-        public static bool HasKey(string key)
-        {
-            return Values.ContainsKey(key);
         }
 
         public static int GetInt(string key, int defaultValue = 0)
