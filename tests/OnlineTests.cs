@@ -121,6 +121,9 @@ public class OnlineTests
 
                 p1.Send("LevelManager.SetTR 0");
                 ShowUntil(p3, "LobbyPlanesText3: P4");
+                from = p1.Output.Length;
+                p1.Send("press", "wait 1", "release", "get Draw.canVote");
+                Assert.DoesNotContain("fxCoin", p1.WaitFor("Draw.canVote = True", from));
                 p1.Send("look 37 0");
                 p2.Send("look 37 0");
                 p3.Send("look -37 0");
