@@ -56,7 +56,9 @@ public class MenuTests
             "set DrawLocal.Type Eraser", "press", "wait 1", "release", "get DrawLocal.textureNew",
             "look -20 -15", "set DrawLocal.Type Fill", "press", "wait 1", "release", "get DrawLocal.textureNew",
             "DrawLocal.SetTool 3", "wait 1.2", "get DrawLocal.Tool_Objects",
-            "DrawLocal.Bomb", "get DrawLocal.textureNew");
+            "DrawLocal.Bomb", "get DrawLocal.textureNew",
+            "set DrawLocal.Type Circle", "press", "wait 1", "look 10 10", "wait 0.2", "release", "get DrawLocal.textureNew",
+            "set DrawLocal.Type Line", "press", "wait 1", "look -10 -15", "wait 0.2", "release", "get DrawLocal.textureNew");
         string[] sizes = Regex.Matches(output, @"textureNew = 48x48 non-white (\d+)").Select(m => m.Groups[1].Value).ToArray();
         Assert.Equal("4", sizes[0]);
         int box = int.Parse(sizes[1]);
@@ -66,6 +68,8 @@ public class MenuTests
         Assert.True(int.Parse(sizes[4]) < box);
         Assert.True(int.Parse(sizes[5]) > 1500, output);
         Assert.Equal("0", sizes[6]);
+        Assert.True(int.Parse(sizes[7]) > 10, output);
+        Assert.True(int.Parse(sizes[8]) > int.Parse(sizes[7]), output);
         Assert.Contains("(sound) fxFill", output);
         Assert.Contains("(sound) fxBomb", output);
     }

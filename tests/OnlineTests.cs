@@ -153,6 +153,35 @@ public class OnlineTests
     }
 
     [Fact]
+    public void ToolButtonsAndKeysDrawOnTheNetworkCanvas()
+    {
+        int port;
+        using (Proc server = Proc.Server(out port))
+        using (Proc ann = Join(port, "Ann", 1))
+        {
+            ann.Send("LevelManager.SetTR 100000", "LevelManager.SetState 3");
+            ShowUntil(ann, "TextPlanes0: Ann");
+            ann.Send("GameManager.Icolor");
+            Assert.Contains("ColorPanel", Show(ann));
+            ann.Send("GameManager.SelectColor 1,0,0", "GameManager.Ifill", "wait 1.2", "press", "wait 1", "release",
+                "get Draw.textureNew", "key C", "show", "key Return", "get Draw.textureNew", "key Alpha6", "wait 1.2", "press", "wait 0.5", "look 10 10", "wait 0.2", "release",
+                "get Draw.textureNew", "GameManager.Iline", "wait 1.2", "press", "wait 0.5", "look -10 -15", "wait 0.2", "release",
+                "get Draw.Type", "key Escape", "show", "key Tab");
+            string output = ShowUntil(ann, "panels: GamePanel");
+            string[] sizes = Regex.Matches(output, @"textureNew = 48x48 non-white (\d+)").Select(m => m.Groups[1].Value).ToArray();
+            Assert.Equal(new[] { "2304", "0" }, sizes.Take(2));
+            Assert.True(int.Parse(sizes[2]) > 10, output);
+            Assert.Contains("Draw.Type = Line", output);
+            Assert.Matches("panels: .*ClearPanel", output);
+            Assert.Contains("panels: OptionsPanel", output);
+
+            int from = ann.Output.Length;
+            ann.Send(Enumerable.Repeat("Draw.ResetImage", 25).Concat(Enumerable.Repeat("key Z", 30)).Concat(new[] { "key X", "get Draw.Tool_Size" }).ToArray());
+            Assert.Equal(20, Regex.Matches(ann.WaitFor("Draw.Tool_Size", from), "fxUndoRedo").Count);
+        }
+    }
+
+    [Fact]
     public void BadPicturesFromTheNetworkAreIgnored()
     {
         int port;
