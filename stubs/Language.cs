@@ -12,7 +12,6 @@ public enum LanguageCode
 public static class Language
 {
     private static readonly Dictionary<string, Dictionary<string, string>> files = new Dictionary<string, Dictionary<string, string>>();
-    private static readonly object filesLock = new object();
 
     public static string Get(string key)
     {
@@ -48,10 +47,6 @@ public static class Language
 
     private static string Lookup(string fileName, string key)
     {
-        if (key == null)
-        {
-            return null;
-        }
         Dictionary<string, string> texts = Load(fileName);
         string text;
         if (texts.TryGetValue(key, out text))
@@ -63,30 +58,25 @@ public static class Language
 
     private static Dictionary<string, string> Load(string fileName)
     {
-        lock (filesLock)
+        Dictionary<string, string> texts;
+        if (files.TryGetValue(fileName, out texts))
         {
-            Dictionary<string, string> texts;
-            if (files.TryGetValue(fileName, out texts))
-            {
-                return texts;
-            }
-            texts = new Dictionary<string, string>();
-            string path = Path.Combine(AppContext.BaseDirectory, "Resources", "Languages", fileName);
-            if (File.Exists(path))
-            {
-                foreach (string rawLine in File.ReadAllLines(path))
-                {
-                    string line = rawLine.TrimEnd('\r');
-                    int eq = line.IndexOf('=');
-                    if (eq <= 0)
-                    {
-                        continue;
-                    }
-                    texts[line.Substring(0, eq).Trim()] = line.Substring(eq + 1);
-                }
-            }
-            files[fileName] = texts;
             return texts;
         }
+        texts = new Dictionary<string, string>();
+        string path = Path.Combine(AppContext.BaseDirectory, "Resources", "Languages", fileName);
+        if (File.Exists(path))
+        {
+            foreach (string line in File.ReadAllLines(path))
+            {
+                int eq = line.IndexOf('=');
+                if (eq > 0)
+                {
+                    texts[line.Substring(0, eq)] = line.Substring(eq + 1);
+                }
+            }
+        }
+        files[fileName] = texts;
+        return texts;
     }
 }

@@ -553,7 +553,7 @@ namespace UnityEngine
         }
 
         /// <summary>Calls a method by name (private too, searching base types) with the given arguments; an exception in it is logged.</summary>
-        public static object Call(Object target, string methodName, params object[] args)
+        internal static object Call(Object target, string methodName, params object[] args)
         {
             string key = target.GetType().FullName + "." + methodName + "/" + args.Length;
             MethodInfo m;
