@@ -1,5 +1,5 @@
 // The start program's typed commands (see README): calls, set, get, key, press, release, look,
-// wait, show, quit.
+// click, wait, show, quit.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -40,6 +40,9 @@ public static class Commands
                 case "look":
                     string[] d = rest.Split(' ');
                     Input.MoveMouse(float.Parse(d[0], CultureInfo.InvariantCulture), float.Parse(d[1], CultureInfo.InvariantCulture));
+                    break;
+                case "click":
+                    UnityEngine.Object.FindObjectsOfType<Button>().First(b => b.name == rest).onClick.Invoke();
                     break;
                 case "show":
                     Show();
@@ -185,7 +188,7 @@ public static class Commands
         Component[] all = UnityEngine.Object.FindObjectsOfType<Component>();
         Console.WriteLine("level: " + Application.loadedLevelName);
         Console.WriteLine("panels: " + string.Join(", ", all.OfType<RectTransform>()
-            .Where(r => r.GetComponents<Behaviour>().Length == 0).Select(r => r.name)));
+            .Where(r => !r.GetComponents<Behaviour>().Any(b => b.GetType().Namespace == "UnityEngine.UI")).Select(r => r.name)));
         List<string> objects = new List<string>();
         foreach (MonoBehaviour mb in all.OfType<MonoBehaviour>().Where(m => m is GameManager || m is LevelManager || m is MenuManager))
         {
@@ -217,6 +220,8 @@ public static class Commands
             Texture2D t = r.material.mainTexture as Texture2D;
             Console.WriteLine("canvas " + r.name + ": " + (t.name != null ? t.name + " " : string.Empty) + Canvas(t));
         }
+        foreach (SkinnedMeshRenderer r in all.OfType<SkinnedMeshRenderer>().Where(r => r.GetComponent<Player>() == null))
+            Console.WriteLine("skin " + r.name + ": " + r.material.mainTexture.name);
         foreach (Player p in all.OfType<Player>())
         {
             PhotonView view = p.GetComponent<PhotonView>();

@@ -47,11 +47,12 @@ public static class Program
         PhotonNetwork.Disconnect();
     }
 
-    /// <summary>Registers the scenes and prefabs and loads the first scene (index 0).</summary>
+    /// <summary>Registers the scenes and prefabs, loads the first scene (index 0) and runs the frame its Start methods run in.</summary>
     public static void Start()
     {
         Scenes.Register();
         Application.LoadLevel(0);
+        Engine.Frame(FrameTime);
         Engine.Frame(FrameTime);
     }
 }

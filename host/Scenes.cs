@@ -89,6 +89,17 @@ public static class Scenes
         new GameObject("Text", typeof(RectTransform), typeof(Text)).transform.SetParent(gm.buttonBuy.transform, false);
         gm.ScoreFinalPanel.gameObject.AddComponent<AutoDisable>();
         gm.DiamondFinalPanel.gameObject.AddComponent<AutoDisable>();
+        Button skip = new GameObject("SkipButton", typeof(RectTransform)).AddComponent<Button>();
+        skip.transform.SetParent(gm.TutorialPanel, false);
+        gm.tSkip.transform.SetParent(skip.transform, false);
+        skip.onClick.AddListener(() =>
+        {
+            gm.ChangeTo(gm.MenuPanel);
+            foreach (GameObject on in new[] { gm.CamMenu, gm.PlayerMenu, gm.infoPlayersInRoom, gm.BtOpt, gm.BtChat })
+                on.SetActive(true);
+            foreach (GameObject off in new[] { gm.PlayerTutor, gm.UIControll, gm.TutorialPanel.gameObject })
+                off.SetActive(false);
+        });
 
         GameObject gallery = new GameObject("GalleryPlane", typeof(MeshRenderer));
         gallery.GetComponent<MeshRenderer>().enabled = false;
@@ -109,7 +120,7 @@ public static class Scenes
         root.AddComponent<PhotonView>().viewID = 2;
         LevelManager lm = root.AddComponent<LevelManager>();
         lm.spawnToGame = new Transform[12];
-        lm.spawnToLobby = new Transform[4];
+        lm.spawnToLobby = new Transform[12];
         lm.Planes = new GameObject[12];
         lm.PlanesTexture = new MeshRenderer[12];
         lm.TextPlanes = new Text[12];
@@ -124,6 +135,8 @@ public static class Scenes
             lm.TextPlanes[i] = Fill(lm, "TextPlanes", lm.Planes[i].transform, i)[0] as Text;
             lm.spawnToGame[i] = new GameObject("spawnToGame" + i).transform;
             lm.spawnToGame[i].position = new Vector3(i * 5, 0, 19);
+            lm.spawnToLobby[i] = new GameObject("spawnToLobby" + i).transform;
+            lm.spawnToLobby[i].position = new Vector3(-2.25f + i % 4 * 1.5f, 0, -2 * (i / 4));
         }
         for (int i = 0; i < 4; i++)
         {
@@ -132,8 +145,6 @@ public static class Scenes
             lm.LobbyPlanes[i].AddComponent<VoitPlane>();
             lm.LobbyPlanes[i].SetActive(false);
             lm.LobbyPlanesText[i] = Fill(lm, "LobbyPlanesText", lm.LobbyPlanes[i].transform, i)[0] as Text;
-            lm.spawnToLobby[i] = new GameObject("spawnToLobby" + i).transform;
-            lm.spawnToLobby[i].position = new Vector3(x, 0, 0);
         }
         FillAll(lm);
         lm.WinnerPlane.transform.SetParent(lm.WinnerPanel.transform, false);

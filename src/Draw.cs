@@ -118,7 +118,7 @@ public class Draw : MonoBehaviour {
 
     void Undo_Points()
     {
-        for (int i = 0; i < Points.Count; i++)
+        for (int i = Points.Count - 1; i >= 0; i--)
         {
             textureNew.SetPixel(Points[i].pos_x, Points[i].pos_y, Points[i].pr_color);
         }

@@ -83,8 +83,8 @@ public class DrawLocal : MonoBehaviour
     public bool rayCast;
 
     /// <summary>
-    /// Texels of the current shape preview. Undo_Points restores them in list order, so if a texel
-    /// appeared twice the later entry would win.
+    /// Texels of the current shape preview. Undo_Points restores them newest first, so if a texel
+    /// appeared twice its first entry, the colour before the preview, wins.
     /// </summary>
     public List<PointClass> Points;
 
@@ -140,7 +140,7 @@ public class DrawLocal : MonoBehaviour
 
     void Undo_Points()
     {
-        for (int i = 0; i < Points.Count; i++)
+        for (int i = Points.Count - 1; i >= 0; i--)
         {
             textureNew.SetPixel(Points[i].pos_x, Points[i].pos_y, Points[i].pr_color);
         }
@@ -516,8 +516,8 @@ public class DrawLocal : MonoBehaviour
             // texels.
             for (int y = 0; y < Tool_Size; y++)
             {
-                // Skips a texel equal to the last one recorded, so the later entry cannot restore
-                // the painted colour during Undo_Points.
+                // Skips a texel equal to the last one recorded; a repeat further back is undone
+                // by Undo_Points, which restores newest first.
                 if (Points.Count > 0)
                 {
                     if ((Points[Points.Count - 1].pos_x != (int)_pos.x + y) ||

@@ -527,7 +527,6 @@ public class GameManager : Photon.PunBehaviour {
             BtOpt.SetActive(false);
             BtChat.SetActive(false);
             MinPlayerInfoPanel.SetActive(false);
-            PlayerName.text = nick;
             ChangeTo(GamePanel);
             CamMenu.SetActive(false);
             PlayerMenu.SetActive(false);
@@ -583,6 +582,7 @@ public class GameManager : Photon.PunBehaviour {
         ChangeTo(MenuPanel);
         tPlayerInRoom.gameObject.SetActive(true);
         Theme.color = Color.red;
+        ServerBTPanel.gameObject.SetActive(false);
         Application.LoadLevel("AfterGame");
     }
 

@@ -41,9 +41,13 @@ public class MenuTests
     [Fact]
     public void EndingTheNameEditOpensTheTutorial()
     {
-        string output = Proc.Run(Proc.NewFolder(), "GameManager.OnNickEditEnd Ann", "show");
+        string output = Proc.Run(Proc.NewFolder(), "GameManager.OnNickEditEnd *' Annabelle-Lee-Smith '*", "show", "click SkipButton", "show");
         Assert.Contains("panels: GamePanel, TutorialPanel", output);
         Assert.Contains("PlayerTutor", output);
+        string menu = output.Substring(output.LastIndexOf("level: "));
+        Assert.Contains("panels: MenuPanel\n", menu);
+        Assert.Contains("objects: PlayerMenu, CamMenu", menu);
+        Assert.Contains("PlayerName: [Annabelle-Lee]", menu);
     }
 
     [Fact]
@@ -57,8 +61,9 @@ public class MenuTests
             "look -20 -15", "set DrawLocal.Type Fill", "press", "wait 1", "release", "get DrawLocal.textureNew",
             "DrawLocal.SetTool 3", "wait 1.2", "get DrawLocal.Tool_Objects",
             "DrawLocal.Bomb", "get DrawLocal.textureNew",
-            "set DrawLocal.Type Circle", "press", "wait 1", "look 10 10", "wait 0.2", "release", "get DrawLocal.textureNew",
-            "set DrawLocal.Type Line", "press", "wait 1", "look -10 -15", "wait 0.2", "release", "get DrawLocal.textureNew");
+            "look 7 7", "set DrawLocal.Type Line", "press", "wait 1", "look 10 10", "wait 0.2", "release", "get DrawLocal.textureNew",
+            "DrawLocal.Bomb", "look -10 -10", "press", "wait 1", "look 20 0", "look -10 10", "wait 0.2", "release", "get DrawLocal.textureNew",
+            "set DrawLocal.Type Circle", "press", "wait 1", "look -10 -10", "wait 0.2", "release", "get DrawLocal.textureNew");
         string[] sizes = Regex.Matches(output, @"textureNew = 48x48 non-white (\d+)").Select(m => m.Groups[1].Value).ToArray();
         Assert.Equal("4", sizes[0]);
         int box = int.Parse(sizes[1]);
@@ -68,8 +73,9 @@ public class MenuTests
         Assert.True(int.Parse(sizes[4]) < box);
         Assert.True(int.Parse(sizes[5]) > 1500, output);
         Assert.Equal("0", sizes[6]);
-        Assert.True(int.Parse(sizes[7]) > 10, output);
-        Assert.True(int.Parse(sizes[8]) > int.Parse(sizes[7]), output);
+        Assert.True(int.Parse(sizes[7]) > 4, output);
+        Assert.Equal(sizes[7], sizes[8]);
+        Assert.True(int.Parse(sizes[9]) > int.Parse(sizes[8]), output);
         Assert.Contains("(sound) fxFill", output);
         Assert.Contains("(sound) fxBomb", output);
     }

@@ -33,6 +33,17 @@ public class OnlineTests
         return shown;
     }
 
+    /// <summary>Ends the vote's set on every player, the master (the first) last.</summary>
+    static void EndSet(Proc[] players)
+    {
+        foreach (Proc p in players.Skip(1))
+        {
+            p.Send("LevelManager.SetTV 0");
+            Show(p);
+        }
+        players[0].Send("LevelManager.SetTV 0");
+    }
+
     static Proc Join(int port, string name, int count, params string[] before)
     {
         Proc p = Proc.Player(Proc.NewFolder(), port);
@@ -80,6 +91,8 @@ public class OnlineTests
             ShowUntil(ann, "level: AfterGame");
             shown = ShowUntil(bob, "Players: 1/12");
             Assert.Contains("ServerBTPanel", shown);
+            ann.Send("GameManager.BTPlay");
+            Assert.DoesNotContain("ServerBTPanel", ShowUntil(ann, "Players: 2/12"));
 
             server.Dispose();
             ShowUntil(bob, "level: AfterGame");
@@ -87,7 +100,7 @@ public class OnlineTests
     }
 
     [Fact]
-    public void FourPlayersPlayARoundVoteAndSaveTheWinningPicture()
+    public void FivePlayersPlayARoundVoteAndSaveTheWinningPicture()
     {
         int port;
         using (Proc server = Proc.Server(out port))
@@ -98,15 +111,16 @@ public class OnlineTests
             Assert.Contains("tInfoStart: ", Show(p1));
             p1.Send("key T");
             using (Proc p4 = Join(port, "P4", 4))
+            using (Proc p5 = Join(port, "P5", 5))
             {
-                Proc[] all = { p1, p2, p3, p4 };
+                Proc[] all = { p1, p2, p3, p4, p5 };
                 string theme = Regex.Match(ShowUntil(p1, "Next round in"), @"Theme: (\S+) \(green\)").Groups[1].Value;
                 Assert.All(all, p => ShowUntil(p, "Theme: " + theme));
                 Assert.DoesNotContain("tInfoStart: ", Show(p4));
 
                 p1.Send("LevelManager.StartCountdown 0");
                 foreach (Proc p in all)
-                    ShowUntil(p, "TextPlanes3: P4");
+                    ShowUntil(p, "TextPlanes4: P5");
                 Assert.Contains("(sound) fxStart", p4.Output);
                 foreach (Proc p in all)
                     p.Send("press");
@@ -128,14 +142,20 @@ public class OnlineTests
                 p2.Send("look 37 0");
                 p3.Send("look -37 0");
                 p4.Send("look -56.31 0");
+                p5.Send("look 20.56 0");
                 foreach (Proc p in all)
                     p.Send("press", "wait 1", "release");
-                for (int i = 0; i < 100 && Regex.Matches(p1.Output, "fxCoin").Count < 4; i++)
+                for (int i = 0; i < 100 && Regex.Matches(p1.Output, "fxCoin").Count < 5; i++)
                     Thread.Sleep(100);
-                Assert.Matches(@"player P2 skin0 at .* points 3\n", Show(p1));
-                p1.Send("LevelManager.SetTV 0");
+                Assert.Matches(@"player P2 skin0 at .* points 4\n", Show(p1));
+                EndSet(all);
+                Assert.Contains("LobbyPlanesText1: P2", ShowUntil(p1, "LobbyPlanesText0: P5"));
+                p1.Send("press", "wait 1", "release");
+                for (int i = 0; i < 100 && Regex.Matches(p1.Output, "fxCoin").Count < 6; i++)
+                    Thread.Sleep(100);
+                EndSet(all);
                 string won = ShowUntil(p2, "WinnerText: P2");
-                Assert.Contains("scoreFinal: +3", won);
+                Assert.Contains("scoreFinal: +5", won);
                 Assert.Contains("DiamondsText: 1", won);
                 Assert.Contains("(sound) fxWinner", p2.Output);
                 Assert.Contains("(sound) fxEnd", p1.Output);
@@ -145,8 +165,8 @@ public class OnlineTests
                 p2.Send("GameManager.BTEsc", "GameManager.BTGallery");
                 string gallery = ShowUntil(p2, "level: AfterGame");
                 Assert.Contains("ThemeGallery: " + theme, gallery);
-                Assert.Contains("ScoreInGallery: 3", gallery);
-                Assert.Contains("images: CoinsGallery0, CoinsGallery1, CoinsGallery2\n", gallery);
+                Assert.Contains("ScoreInGallery: 5", gallery);
+                Assert.Contains("images: CoinsGallery0, CoinsGallery1, CoinsGallery2, CoinsGallery3, CoinsGallery4\n", gallery);
                 Assert.Contains("canvas GalleryPlane: " + p2canvas, gallery);
             }
         }

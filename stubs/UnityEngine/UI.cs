@@ -37,4 +37,31 @@ namespace UnityEngine.UI
     {
         public float value;
     }
+
+    public class Button : Behaviour
+    {
+        public Events.UnityEvent onClick = new Events.UnityEvent();
+    }
+}
+
+namespace UnityEngine.Events
+{
+    public delegate void UnityAction();
+
+    /// <summary>The calls a click makes, set in the scene.</summary>
+    public class UnityEvent
+    {
+        UnityAction calls;
+
+        public void AddListener(UnityAction call)
+        {
+            calls += call;
+        }
+
+        public void Invoke()
+        {
+            if (calls != null)
+                calls();
+        }
+    }
 }
