@@ -140,8 +140,6 @@ public static class Commands
             float[] c = word.Split(',').Select(v => float.Parse(v, CultureInfo.InvariantCulture)).ToArray();
             return new Color(c[0], c[1], c[2], c.Length > 3 ? c[3] : 1);
         }
-        if (type == typeof(LayerMask))
-            return (LayerMask)int.Parse(word, CultureInfo.InvariantCulture);
         return Convert.ChangeType(word, type, CultureInfo.InvariantCulture);
     }
 

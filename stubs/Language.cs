@@ -25,24 +25,12 @@ public static class Language
 
     public static void SwitchLanguage(string code)
     {
-        LanguageCode parsed;
-        if (!Enum.TryParse(code, true, out parsed) || !Enum.IsDefined(typeof(LanguageCode), parsed))
-        {
-            parsed = LanguageCode.EN;
-        }
-        UnityEngine.PlayerPrefs.SetString("language", parsed.ToString());
-        UnityEngine.PlayerPrefs.Save();
+        UnityEngine.PlayerPrefs.SetString("language", code);
     }
 
     public static LanguageCode CurrentLanguage()
     {
-        string code = UnityEngine.PlayerPrefs.GetString("language", "EN");
-        LanguageCode parsed;
-        if (code != null && Enum.TryParse(code, true, out parsed) && Enum.IsDefined(typeof(LanguageCode), parsed))
-        {
-            return parsed;
-        }
-        return LanguageCode.EN;
+        return Enum.Parse<LanguageCode>(UnityEngine.PlayerPrefs.GetString("language", "EN"));
     }
 
     private static string Lookup(string fileName, string key)

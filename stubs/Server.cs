@@ -69,35 +69,23 @@ namespace PhotonStandIn
                 case "joinrandom":
                     foreach (ServerRoom candidate in rooms)
                     {
-                        if (candidate.Open && candidate.Version == (string)m[1] && (candidate.MaxPlayers == 0 || candidate.Peers.Count < candidate.MaxPlayers))
+                        if (candidate.Open && candidate.Version == (string)m[1] && candidate.Peers.Count < candidate.MaxPlayers)
                         {
                             Join(peer, candidate, (string)m[2], (Hashtable)m[3]);
                             return;
                         }
                     }
-                    peer.Send(Wire.Pack("joinfailed", "joinrandom", 32760, "No match found"));
+                    peer.Send(Wire.Pack("joinfailed", 32760, "No match found"));
                     break;
                 case "create":
-                    string name = (string)m[1] ?? Guid.NewGuid().ToString();
-                    if (rooms.Exists(r => r.Name == name))
-                    {
-                        peer.Send(Wire.Pack("joinfailed", "create", 32766, "A room named " + name + " exists already"));
-                        return;
-                    }
-                    ServerRoom created = new ServerRoom { Name = name, Version = (string)m[2], MaxPlayers = (int)m[3], Open = true };
+                    ServerRoom created = new ServerRoom { Version = (string)m[1], MaxPlayers = (int)m[2], Open = true };
                     rooms.Add(created);
-                    Join(peer, created, (string)m[4], (Hashtable)m[5]);
+                    Join(peer, created, (string)m[3], (Hashtable)m[4]);
                     break;
                 case "rpc":
-                    PhotonTargets target = (PhotonTargets)(int)m[1];
                     byte[] rpc = Relayed(peer, m);
-                    if (target == PhotonTargets.MasterClient)
-                    {
-                        room.Peers[0].Send(rpc);
-                        return;
-                    }
                     SendToOthers(peer, rpc);
-                    if (target == PhotonTargets.AllBuffered || target == PhotonTargets.OthersBuffered)
+                    if ((PhotonTargets)(int)m[1] == PhotonTargets.AllBuffered)
                     {
                         room.Buffer.Add(new KeyValuePair<int, byte[]>(peer.Actor, rpc));
                     }
@@ -119,13 +107,8 @@ namespace PhotonStandIn
                     }
                     SendToAll(room, Relayed(peer, m));
                     break;
-                case "nick":
-                    peer.NickName = (string)m[1];
-                    SendToAll(room, Relayed(peer, m));
-                    break;
                 case "open":
                     room.Open = (bool)m[1];
-                    SendToOthers(peer, Relayed(peer, m));
                     break;
             }
         }
@@ -145,7 +128,7 @@ namespace PhotonStandIn
                 Peer p = room.Peers[i];
                 list[i] = new object[] { p.Actor, p.NickName, p.Properties };
             }
-            peer.Send(Wire.Pack("joined", room.Name, room.Open, peer.Actor, list));
+            peer.Send(Wire.Pack("joined", peer.Actor, list));
             foreach (KeyValuePair<int, byte[]> buffered in room.Buffer)
             {
                 peer.Send(buffered.Value);
@@ -201,7 +184,6 @@ namespace PhotonStandIn
 
         private sealed class ServerRoom
         {
-            public string Name;
             public string Version;
             public int MaxPlayers;
             public bool Open;

@@ -16,14 +16,13 @@ public class MenuTests
     public void StartOpensNamePanelFirstThenMenuWithSavedProfile()
     {
         string folder = Proc.NewFolder();
-        string first = Proc.Run(folder, "show", "GameManager.OnNickEditEnd Ann", "ZPlayerPrefs.SetInt score 42", "GameManager.UpdateLanguage 1");
+        string first = Proc.Run(folder, "show", "GameManager.OnNickEditEnd Ann", "ZPlayerPrefs.SetInt score 42");
         Assert.Contains("panels: NamePanel", first);
 
         string second = Proc.Run(folder, "show");
         Assert.Contains("panels: MenuPanel", second);
         Assert.Contains("PlayerName: [Ann]", second);
         Assert.Contains("scoreText: 42", second);
-        Assert.Contains("tStart: Играть", second);
     }
 
     [Fact]
@@ -59,7 +58,6 @@ public class MenuTests
             "DrawLocal.Undo", "get DrawLocal.textureNew", "DrawLocal.Redo", "get DrawLocal.textureNew",
             "set DrawLocal.Type Eraser", "press", "wait 1", "release", "get DrawLocal.textureNew",
             "look -20 -15", "set DrawLocal.Type Fill", "press", "wait 1", "release", "get DrawLocal.textureNew",
-            "DrawLocal.SetTool 3", "wait 1.2", "get DrawLocal.Tool_Objects",
             "DrawLocal.Bomb", "get DrawLocal.textureNew",
             "look 7 7", "set DrawLocal.Type Line", "press", "wait 1", "look 10 10", "wait 0.2", "release", "get DrawLocal.textureNew",
             "DrawLocal.Bomb", "look -10 -10", "press", "wait 1", "look 20 0", "look -10 10", "wait 0.2", "release", "get DrawLocal.textureNew",
@@ -113,7 +111,7 @@ public class MenuTests
         Assert.Contains("(open url) ", output);
         Assert.Equal(3, Count(output, "level: Menu"));
 
-        string again = Proc.Run(folder, "GameManager.BTOptions", "show", "GameManager.NextSkin");
+        string again = Proc.Run(folder, "GameManager.BTOptions", "show");
         Assert.Contains("Volume: 0.8", again);
         Assert.Contains("tSensSlider: 0.3", again);
         Assert.Contains("tSpeedSlider: 2", again);

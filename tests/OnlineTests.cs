@@ -217,6 +217,7 @@ public class OnlineTests
                 if (PhotonNetwork.connected && PhotonNetwork.connectionStateDetailed != ClientState.Joining && PhotonNetwork.room == null)
                     PhotonNetwork.JoinRandomRoom();
             }
+            Assert.Equal(2, PhotonNetwork.playerList.Length);
             GameObject fake = new GameObject("fake");
             PhotonView view = fake.AddComponent<PhotonView>();
             view.viewID = 1001;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.IO;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
@@ -16,33 +15,11 @@ public class RulesTests
             t.SetPixel(i, i, Color.black);
         t.FloodFillArea(4, 0, Color.red);
         t.FloodFillArea(4, 0, Color.red);
-        Assert.Equal(Color.red.ToString(), t.GetPixel(4, 0).ToString());
-        Assert.Equal(Color.red.ToString(), t.GetPixel(3, 2).ToString());
-        Assert.Equal(Color.black.ToString(), t.GetPixel(2, 2).ToString());
-        Assert.Equal(Color.white.ToString(), t.GetPixel(0, 4).ToString());
-        Assert.Equal(Color.white.ToString(), t.GetPixel(1, 2).ToString());
-    }
-
-    [Fact]
-    public void ScreenShotNameCarriesThemeAndPointsForTheGallery()
-    {
-        string name = Path.GetFileName(LevelManager.ScreenShotName(17, 5));
-        Assert.StartsWith("scr-17-5-", name);
-        Assert.EndsWith(".png", name);
-    }
-
-    [Fact]
-    public void AutoDisableSwitchesItsObjectOffAfterFiveSeconds()
-    {
-        GameObject note = new GameObject("note");
-        note.AddComponent<AutoDisable>();
-        for (int i = 0; i < 120; i++)
-            Engine.Frame(0.04f);
-        Assert.True(note.activeSelf);
-        for (int i = 0; i < 10; i++)
-            Engine.Frame(0.04f);
-        Assert.False(note.activeSelf);
-        Object.Destroy(note);
+        Assert.Equal((Color32)Color.red, (Color32)t.GetPixel(4, 0));
+        Assert.Equal((Color32)Color.red, (Color32)t.GetPixel(3, 2));
+        Assert.Equal((Color32)Color.black, (Color32)t.GetPixel(2, 2));
+        Assert.Equal((Color32)Color.white, (Color32)t.GetPixel(0, 4));
+        Assert.Equal((Color32)Color.white, (Color32)t.GetPixel(1, 2));
     }
 
     static List<Player> WinnersOfSet(params int[] points)

@@ -108,11 +108,6 @@ public static class PhotonNetwork
 
     public static bool JoinRandomRoom()
     {
-        if (!connected || room != null)
-        {
-            Debug.LogError("JoinRandomRoom: not connected to the master server.");
-            return false;
-        }
         connectionStateDetailed = ClientState.Joining;
         Send("joinrandom", version, localPlayer.NickName, localPlayer.CustomProperties);
         return true;
@@ -120,14 +115,8 @@ public static class PhotonNetwork
 
     public static bool CreateRoom(string roomName, RoomOptions roomOptions, TypedLobby typedLobby)
     {
-        if (!connected || room != null)
-        {
-            Debug.LogError("CreateRoom: not connected to the master server.");
-            return false;
-        }
         connectionStateDetailed = ClientState.Joining;
-        int maxPlayers = roomOptions == null ? 0 : roomOptions.MaxPlayers;
-        Send("create", roomName, version, maxPlayers, localPlayer.NickName, localPlayer.CustomProperties);
+        Send("create", version, (int)roomOptions.MaxPlayers, localPlayer.NickName, localPlayer.CustomProperties);
         return true;
     }
 
@@ -222,11 +211,6 @@ public static class PhotonNetwork
         {
             args[i] = parameters[i] is Enum ? Convert.ToInt32(parameters[i]) : parameters[i];
         }
-        if (target == PhotonTargets.MasterClient && isMasterClient)
-        {
-            ExecuteRpc(view, methodName, args, localPlayer);
-            return;
-        }
         Send("rpc", (int)target, view.viewID, methodName, args);
         if (target == PhotonTargets.All || target == PhotonTargets.AllBuffered)
         {
@@ -308,14 +292,14 @@ public static class PhotonNetwork
                 break;
             case "welcome":
                 connected = true;
-                connectionStateDetailed = autoJoinLobby ? ClientState.JoinedLobby : ClientState.ConnectedToMaster;
-                Callback(autoJoinLobby ? "OnJoinedLobby" : "OnConnectedToMaster");
+                connectionStateDetailed = ClientState.ConnectedToMaster;
+                Callback("OnConnectedToMaster");
                 break;
             case "joined":
-                room = new Room((string)m[1], (bool)m[2]);
-                localPlayer.ID = (int)m[3];
+                room = new Room();
+                localPlayer.ID = (int)m[1];
                 players.Clear();
-                foreach (object entry in (object[])m[4])
+                foreach (object entry in (object[])m[2])
                 {
                     object[] p = (object[])entry;
                     int id = (int)p[0];
@@ -325,15 +309,8 @@ public static class PhotonNetwork
                 Callback("OnJoinedRoom");
                 break;
             case "joinfailed":
-                connectionStateDetailed = autoJoinLobby ? ClientState.JoinedLobby : ClientState.ConnectedToMaster;
-                if ((string)m[1] == "joinrandom")
-                {
-                    Callback("OnPhotonRandomJoinFailed", (object)new object[] { m[2], m[3] });
-                }
-                else
-                {
-                    Debug.LogError("CreateRoom failed: " + m[3]);
-                }
+                connectionStateDetailed = ClientState.ConnectedToMaster;
+                Callback("OnPhotonRandomJoinFailed", (object)new object[] { m[1], m[2] });
                 break;
             case "enter":
                 PhotonPlayer newPlayer = new PhotonPlayer((int)m[1], (string)m[2], (Hashtable)m[3]);
@@ -361,15 +338,6 @@ public static class PhotonNetwork
                     target.Merge(properties);
                 }
                 Callback("OnPhotonPlayerPropertiesChanged", (object)new object[] { target, properties });
-                break;
-            case "nick":
-                if ((int)m[1] != localPlayer.ID)
-                {
-                    FindPlayer((int)m[1]).nickName = (string)m[2];
-                }
-                break;
-            case "open":
-                room.isOpen = (bool)m[2];
                 break;
         }
     }

@@ -6,29 +6,16 @@ using ExitGames.Client.Photon;
 
 public class PhotonPlayer
 {
-    internal string nickName;
-
     internal PhotonPlayer(int id, string nickName, Hashtable customProperties)
     {
         ID = id;
-        this.nickName = nickName;
+        NickName = nickName;
         CustomProperties = customProperties;
     }
 
     public int ID { get; internal set; }
 
-    public string NickName
-    {
-        get { return nickName; }
-        set
-        {
-            nickName = value;
-            if (this == PhotonNetwork.player && PhotonNetwork.room != null)
-            {
-                PhotonNetwork.Send("nick", value);
-            }
-        }
-    }
+    public string NickName { get; set; }
 
     public Hashtable CustomProperties { get; private set; }
 
@@ -51,7 +38,7 @@ public class PhotonPlayer
 
     public override string ToString()
     {
-        return nickName;
+        return NickName;
     }
 }
 
@@ -59,9 +46,7 @@ public enum PhotonTargets
 {
     All,
     Others,
-    MasterClient,
-    AllBuffered,
-    OthersBuffered
+    AllBuffered
 }
 
 [AttributeUsage(AttributeTargets.Method)]
@@ -85,31 +70,14 @@ public class TypedLobby
 
 public enum PhotonLogLevel
 {
-    ErrorsOnly,
-    Informational,
-    Full
+    ErrorsOnly
 }
 
 public class Room
 {
-    internal bool isOpen;
-
-    internal Room(string name, bool open)
-    {
-        this.name = name;
-        isOpen = open;
-    }
-
-    public string name { get; private set; }
-
     public bool open
     {
-        get { return isOpen; }
-        set
-        {
-            isOpen = value;
-            PhotonNetwork.Send("open", value);
-        }
+        set { PhotonNetwork.Send("open", value); }
     }
 }
 
@@ -118,7 +86,6 @@ public enum ClientState
     PeerCreated,
     ConnectingToMasterserver,
     ConnectedToMaster,
-    JoinedLobby,
     Joining,
     Joined,
     Disconnected
@@ -169,10 +136,6 @@ namespace Photon
         {
         }
 
-        public virtual void OnFailedToConnectToPhoton()
-        {
-        }
-
         public virtual void OnDisconnectedFromPhoton()
         {
         }
@@ -185,15 +148,7 @@ namespace Photon
         {
         }
 
-        public virtual void OnPhotonPlayerConnected(PhotonPlayer newPlayer)
-        {
-        }
-
         public virtual void OnPhotonPlayerDisconnected(PhotonPlayer otherPlayer)
-        {
-        }
-
-        public virtual void OnMasterClientSwitched(PhotonPlayer newMasterClient)
         {
         }
 

@@ -1,7 +1,6 @@
 // Stand-in for the Unity engine's textures, renderers, physics ray casts, animation and audio (not
 // Unity's code). Nothing is drawn or played: the start program's `show` prints the state, sounds print.
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 
@@ -15,8 +14,7 @@ namespace UnityEngine
 
     public enum FilterMode
     {
-        Point,
-        Bilinear
+        Point
     }
 
     public class Texture : Object
@@ -141,7 +139,6 @@ namespace UnityEngine
         public Material material
         {
             get { return rendererMaterial ?? (rendererMaterial = new Material()); }
-            set { rendererMaterial = value; }
         }
     }
 
@@ -208,11 +205,8 @@ namespace UnityEngine
 
     public class Animator : Behaviour
     {
-        internal Dictionary<string, bool> bools = new Dictionary<string, bool>();
-
         public void SetBool(string name, bool value)
         {
-            bools[name] = value;
         }
     }
 

@@ -239,11 +239,6 @@ namespace UnityEngine
         {
             return (byte)Math.Round(Mathf.Clamp01(v) * 255);
         }
-
-        public override string ToString()
-        {
-            return string.Format("RGBA({0:F2}, {1:F2}, {2:F2}, {3:F2})", r, g, b, a);
-        }
     }
 
     public struct Color32
