@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System;
 using ControlFreak2;
 
@@ -102,7 +103,7 @@ public class Draw : MonoBehaviour {
 
     public void ResetImage()
     {
-        textureNew.FloodFillArea(ImageX, ImageY, Color.white);
+        textureNew.SetPixels32(Enumerable.Repeat((Color32)Color.white, sizeX * sizeY).ToArray());
         textureNew.Apply();
         SaveImage();
     }
@@ -297,7 +298,7 @@ public class Draw : MonoBehaviour {
             return;
 
         Renderer planeRenderer = LevelManager.instance.Planes[pos].GetComponent<Renderer>();
-        Texture2D pic = new Texture2D(sizeX, sizeY, TextureFormat.RGB24, false);
+        Texture2D pic = textureNew != null ? textureNew : new Texture2D(sizeX, sizeY, TextureFormat.RGB24, false);
         pic.filterMode = FilterMode.Point;
         pic.LoadImage(receivedByte);
         textureNew = pic;
@@ -329,6 +330,7 @@ public class Draw : MonoBehaviour {
         {
             for (int i = history_id; i > 0; i--)
             {
+                Destroy(savedTextures[savedTextures.Count - (i)]);
                 savedTextures.RemoveAt(savedTextures.Count - (i));
             }
             savedTextures.Add(tex);
@@ -340,6 +342,7 @@ public class Draw : MonoBehaviour {
 
         if (savedTextures.Count > 20)
         {
+            Destroy(savedTextures[0]);
             savedTextures.RemoveAt(0);
         }
 
@@ -409,6 +412,8 @@ public class Draw : MonoBehaviour {
 
         history_id = 0;
         textureNew.Apply();
+        foreach (Texture2D old in savedTextures)
+            Destroy(old);
         savedTextures.Clear();
         SaveImage();
 

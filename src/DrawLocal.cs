@@ -117,7 +117,7 @@ public class DrawLocal : MonoBehaviour
     public void ResetImage()
     {
         //Reset
-        textureNew.FloodFillArea(ImageX, ImageY, Color.white);
+        textureNew.SetPixels32(Enumerable.Repeat((Color32)Color.white, sizeX * sizeY).ToArray());
         textureNew.Apply();
 
         SaveImage();
@@ -161,7 +161,7 @@ public class DrawLocal : MonoBehaviour
         Ray ray = DrawCam.ViewportPointToRay(new Vector3(0.5f, 0.5f, 0));
         // We need to actually hit an object
         RaycastHit hit;
-        if (Physics.Raycast(ray, out hit, (int)lmask))
+        if (Physics.Raycast(ray, out hit, Mathf.Infinity, lmask))
         {
             if (hit.collider != null)
             {
@@ -261,12 +261,22 @@ public class DrawLocal : MonoBehaviour
                         break;
                     //=====================
                     case BrushType.Bomb:
-                        Bomb();
+                        // Like a fill, a blast sets Timer_One to 3, so holding the button does not
+                        // clear the canvas every frame.
+                        if (Timer_One < 0)
+                        {
+                            Bomb();
+                            Timer_One = 3f;
+                        }
+                        else
+                        {
+                            Timer_One -= Time.deltaTime;
+                        }
                         break;
                     case BrushType.Voiting:
                         // One vote per coin: it goes to the VoitPlane that was hit, and the coin
-                        // is hidden.
-                        if (canVote)
+                        // is hidden. Anything else that is hit keeps the coin.
+                        if (canVote && hit.collider.gameObject.GetComponent<VoitPlane>() != null)
                         {
                             hit.collider.gameObject.GetComponent<VoitPlane>().Vote();
                             canVote = false;
@@ -359,9 +369,8 @@ public class DrawLocal : MonoBehaviour
         tex.filterMode = FilterMode.Point;
 
         // LoadImage resizes tex to the PNG's own size, which is why FitsCanvas checks the size
-        // beforehand. textureNew then points at the received texture.
+        // beforehand. The own canvas, textureNew, is left as it is.
         tex.LoadImage(receivedByte);
-        textureNew = tex;
 
         plane.GetComponent<Renderer>().material.mainTexture = tex;
     }
@@ -407,6 +416,10 @@ public class DrawLocal : MonoBehaviour
             _newText.SetPixels32(_pixels);
             _newText.Apply();
 
+            foreach (Texture2D old in savedTextures)
+            {
+                Destroy(old);
+            }
             savedTextures.Clear();
             savedTextures.Add(_newText);
             savedTextures.Add(newText);
@@ -420,6 +433,7 @@ public class DrawLocal : MonoBehaviour
         // Drops the oldest snapshot once there are more than 13.
         if (savedTextures.Count > 13)
         {
+            Destroy(savedTextures[0]);
             savedTextures.RemoveAt(0);
         }
         history_id = 0;
@@ -493,6 +507,10 @@ public class DrawLocal : MonoBehaviour
         // Clearing wipes all history, so afterwards Undo has only the blank canvas.
         history_id = 0;
         textureNew.Apply();
+        foreach (Texture2D old in savedTextures)
+        {
+            Destroy(old);
+        }
         savedTextures.Clear();
         SaveImage();
 

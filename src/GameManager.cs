@@ -322,7 +322,7 @@ public class GameManager : Photon.PunBehaviour {
     }
 
     public void BTTrash() {
-        if (screenD.ContainsKey(screens[picsIndex].ToString())) {
+        if (picsIndex >= 0 && picsIndex < screens.Length && screenD.ContainsKey(screens[picsIndex].ToString())) {
             DeleteImagePanel.gameObject.SetActive(true);
         }
     }

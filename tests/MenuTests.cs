@@ -61,7 +61,9 @@ public class MenuTests
             "DrawLocal.Bomb", "get DrawLocal.textureNew",
             "look 7 7", "set DrawLocal.Type Line", "press", "wait 1", "look 10 10", "wait 0.2", "release", "get DrawLocal.textureNew",
             "DrawLocal.Bomb", "look -10 -10", "press", "wait 1", "look 20 0", "look -10 10", "wait 0.2", "release", "get DrawLocal.textureNew",
-            "set DrawLocal.Type Circle", "press", "wait 1", "look -10 -10", "wait 0.2", "release", "get DrawLocal.textureNew");
+            "set DrawLocal.Type Circle", "press", "wait 1", "look -10 -10", "wait 0.2", "release", "get DrawLocal.textureNew",
+            "DrawLocal.ResetImage", "get DrawLocal.textureNew", "set DrawLocal.Type Bomb", "press", "wait 1", "release",
+            "set DrawLocal.Type Voiting", "set DrawLocal.canVote true", "press", "wait 1", "release", "get DrawLocal.canVote");
         string[] sizes = Regex.Matches(output, @"textureNew = 48x48 non-white (\d+)").Select(m => m.Groups[1].Value).ToArray();
         Assert.Equal("4", sizes[0]);
         int box = int.Parse(sizes[1]);
@@ -74,8 +76,11 @@ public class MenuTests
         Assert.True(int.Parse(sizes[7]) > 4, output);
         Assert.Equal(sizes[7], sizes[8]);
         Assert.True(int.Parse(sizes[9]) > int.Parse(sizes[8]), output);
+        Assert.Equal("0", sizes[10]);
         Assert.Contains("(sound) fxFill", output);
-        Assert.Contains("(sound) fxBomb", output);
+        Assert.Equal(3, Count(output, "(sound) fxBomb"));
+        Assert.Contains("DrawLocal.canVote = True", output);
+        Assert.DoesNotContain("Exception", output);
     }
 
     [Fact]
@@ -146,7 +151,7 @@ public class MenuTests
         File.WriteAllBytes(Path.Combine(folder, "scr-17-15-2026-12-18_11-00-00.png"), picture.EncodeToPNG());
         string output = Proc.Run(folder, "GameManager.BTNameF", "GameManager.BTControllClose", "GameManager.BTGallery", "show",
             "GameManager.NextPics", "show", "GameManager.BTTrash", "GameManager.BTTrashEsk", "GameManager.BTTrash",
-            "GameManager.BTDelete", "show", "GameManager.BTBackFromGallery", "show");
+            "GameManager.BTDelete", "show", "GameManager.BTTrash", "GameManager.BTBackFromGallery", "show");
         string[] shows = output.Split("level: ");
         string hat = shows[1].Contains("ThemeGallery: hat") ? shows[1] : shows[2];
         string sun = shows[1].Contains("ThemeGallery: sun") ? shows[1] : shows[2];
@@ -156,6 +161,7 @@ public class MenuTests
         Assert.Contains("canvas GalleryPlane: trash", shows[3]);
         Assert.DoesNotContain("canvas GalleryPlane", shows[4]);
         Assert.Single(Directory.GetFiles(folder, "*.png"));
+        Assert.DoesNotContain("command failed", output);
     }
 
     [Fact]

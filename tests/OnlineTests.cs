@@ -186,11 +186,12 @@ public class OnlineTests
             ann.Send("GameManager.SelectColor 1,0,0", "GameManager.Ifill", "wait 1.2", "press", "wait 1", "release",
                 "get Draw.textureNew", "key C", "show", "key Return", "get Draw.textureNew", "key Alpha6", "wait 1.2", "press", "wait 0.5", "look 10 10", "wait 0.2", "release",
                 "get Draw.textureNew", "GameManager.Iline", "wait 1.2", "press", "wait 0.5", "look -10 -15", "wait 0.2", "release",
-                "get Draw.Type", "key Escape", "show", "key Tab");
+                "Draw.ResetImage", "get Draw.textureNew", "get Draw.Type", "key Escape", "show", "key Tab");
             string output = ShowUntil(ann, "panels: GamePanel");
             string[] sizes = Regex.Matches(output, @"textureNew = 48x48 non-white (\d+)").Select(m => m.Groups[1].Value).ToArray();
             Assert.Equal(new[] { "2304", "0" }, sizes.Take(2));
             Assert.True(int.Parse(sizes[2]) > 10, output);
+            Assert.Equal("0", sizes[3]);
             Assert.Contains("Draw.Type = Line", output);
             Assert.Matches("panels: .*ClearPanel", output);
             Assert.Contains("panels: OptionsPanel", output);

@@ -511,7 +511,12 @@ namespace UnityEngine
             GameObject go = obj as GameObject;
             if (go == null)
             {
-                Component c = (Component)obj;
+                Component c = obj as Component;
+                if (c == null)
+                {
+                    obj.destroyed = true;
+                    return;
+                }
                 if (c is MonoBehaviour && ((MonoBehaviour)c).awoken && ((MonoBehaviour)c).enabled && c.gameObject.activeInHierarchy)
                     Call(c, "OnDisable");
                 c.gameObject.components.Remove(c);
