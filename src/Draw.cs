@@ -425,9 +425,7 @@ public class Draw : MonoBehaviour {
     {
         for (int i = 0; i < 100; i++)
         {
-            Vector2 lpos;
-            lpos = new Vector2();
-            lpos = Vector2.Lerp(First_Pos, Last_Pos, 0.01f * i);
+            Vector2 lpos = Vector2.Lerp(First_Pos, Last_Pos, 0.01f * i);
 
             for (int j = 0; j < Tool_Size; j++)
             {
@@ -453,9 +451,7 @@ public class Draw : MonoBehaviour {
     {
         int sizeC1 = (int)Vector2.Distance(First_Pos, new Vector2(Last_Pos.x, First_Pos.y)) / 2;
         int sizeC2 = (int)Vector2.Distance(First_Pos, new Vector2(First_Pos.x, Last_Pos.y)) / 2;
-        Vector2 middlePoint;
-        middlePoint = new Vector2();
-        middlePoint = Vector2.Lerp(First_Pos, Last_Pos, 0.5f);
+        Vector2 middlePoint = Vector2.Lerp(First_Pos, Last_Pos, 0.5f);
 
         if (sizeC1 > sizeC2)
         {

@@ -526,9 +526,7 @@ public class DrawLocal : MonoBehaviour
         // 100 samples at t = 0, 0.01, ... 0.99 between the start and end texels.
         for (int i = 0; i < 100; i++)
         {
-            Vector2 _pos;
-            _pos = new Vector2();
-            _pos = Vector2.Lerp(First_Pos, Last_Pos, 0.01f * i);
+            Vector2 _pos = Vector2.Lerp(First_Pos, Last_Pos, 0.01f * i);
 
             // Width is added on x and y together, so a thick line is a diagonal band of Tool_Size
             // texels.

@@ -126,9 +126,7 @@ public class LevelManager : Photon.MonoBehaviour
     {
         Transform _spawnPoint = spawnToLobby[(Random.Range(0, spawnToLobby.Length))];
 
-        int ID = 0;
-
-        ID = (int)PhotonNetwork.player.CustomProperties["pers"] + 1;
+        int ID = (int)PhotonNetwork.player.CustomProperties["pers"] + 1;
 
         GameObject clone = PhotonNetwork.Instantiate("Player" + ID.ToString(), _spawnPoint.position, _spawnPoint.rotation, 0);
 
@@ -757,13 +755,11 @@ public class LevelManager : Photon.MonoBehaviour
 
         int sc = _score + localPlayer.savePoints;
 
-        Hashtable hash, customProperties = new Hashtable();
+        Hashtable customProperties = new Hashtable();
 
         customProperties.Add("score", sc);
 
-        hash = customProperties;
-
-        PhotonNetwork.player.SetCustomProperties(hash);
+        PhotonNetwork.player.SetCustomProperties(customProperties);
 
         ZPlayerPrefs.SetInt("score", sc);
         ZPlayerPrefs.Save();
