@@ -392,7 +392,7 @@ public class Draw : MonoBehaviour {
         Tool_Objects[Tool].SetActive(false);
         Tool_Objects[i].SetActive(true);
         Tool = i;
-        anim_hand = Tool_Objects[i].GetComponent("Animator") as Animator;
+        anim_hand = Tool_Objects[i].GetComponent<Animator>();
     }
 
     public void SetToolSize(int i)

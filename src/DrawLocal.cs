@@ -486,7 +486,7 @@ public class DrawLocal : MonoBehaviour
 
         Tool = i;
         // Later animation calls go to the new tool's Animator.
-        anim_hand = Tool_Objects[i].GetComponent("Animator") as Animator;
+        anim_hand = Tool_Objects[i].GetComponent<Animator>();
     }
 
     public void SetToolSize(int i)
