@@ -330,8 +330,8 @@ public class Draw : MonoBehaviour {
         {
             for (int i = history_id; i > 0; i--)
             {
-                Destroy(savedTextures[savedTextures.Count - (i)]);
-                savedTextures.RemoveAt(savedTextures.Count - (i));
+                Destroy(savedTextures[savedTextures.Count - i]);
+                savedTextures.RemoveAt(savedTextures.Count - i);
             }
             savedTextures.Add(tex);
         }

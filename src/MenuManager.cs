@@ -24,7 +24,7 @@ public class MenuManager : MonoBehaviour {
         
         if(Loading)
         {
-            LoadingText.text = string.Empty + PhotonNetwork.connectionStateDetailed.ToString();
+            LoadingText.text = PhotonNetwork.connectionStateDetailed.ToString();
         }
 	}
 

@@ -132,7 +132,7 @@ public class LevelManager : Photon.MonoBehaviour
 
         localPlayer = clone.GetComponent<Player>();
 
-        AudioManager.instance.playerT = localPlayer.transform.GetChild(0).transform;
+        AudioManager.instance.playerT = localPlayer.transform.GetChild(0);
     }
     #endregion
 
@@ -268,7 +268,7 @@ public class LevelManager : Photon.MonoBehaviour
         if (Input.GetKeyDown(KeyCode.Alpha7) && !PCChat)
         {
             localPlayer.draw.Type = BrushType.Line;
-            instance.localPlayer.draw.SetTool(7);
+            localPlayer.draw.SetTool(7);
         }
 
         //Clear
@@ -460,12 +460,12 @@ public class LevelManager : Photon.MonoBehaviour
                 {
                     if (!TL)
                     {
-                        int spawnPos2 = (int)localPlayer.photonView.owner.CustomProperties["spawn"];
+                        int spawnPos = (int)localPlayer.photonView.owner.CustomProperties["spawn"];
 
-                        localPlayer.gameObject.GetComponent<Player>().enabled = false;
-                        localPlayer.transform.position = spawnToLobby[spawnPos2].transform.position;
-                        localPlayer.transform.rotation = spawnToLobby[spawnPos2].transform.rotation;
-                        localPlayer.gameObject.GetComponent<Player>().enabled = true;
+                        localPlayer.enabled = false;
+                        localPlayer.transform.position = spawnToLobby[spawnPos].position;
+                        localPlayer.transform.rotation = spawnToLobby[spawnPos].rotation;
+                        localPlayer.enabled = true;
 
                         GameManager.singleton.IventPanel.gameObject.SetActive(false);
 
@@ -663,15 +663,15 @@ public class LevelManager : Photon.MonoBehaviour
     #region TPPlayers
     private void TeleportToLobby()
     {
-        List<Player> gazikList = GetAllPlayers();
-        foreach (var r in gazikList)
+        List<Player> players = GetAllPlayers();
+        foreach (var r in players)
         {
-            int spawnPos2 = (int)r.photonView.owner.CustomProperties["spawn"];
+            int spawnPos = (int)r.photonView.owner.CustomProperties["spawn"];
 
-            r.gameObject.GetComponent<Player>().enabled = false;
-            r.transform.position = spawnToLobby[spawnPos2].transform.position;
-            r.transform.rotation = spawnToLobby[spawnPos2].transform.rotation;
-            r.gameObject.GetComponent<Player>().enabled = true;
+            r.enabled = false;
+            r.transform.position = spawnToLobby[spawnPos].position;
+            r.transform.rotation = spawnToLobby[spawnPos].rotation;
+            r.enabled = true;
         }
     }
     #endregion
@@ -921,8 +921,8 @@ public class LevelManager : Photon.MonoBehaviour
         int spawnPos = (int)localPlayer.photonView.owner.CustomProperties["spawn"];
 
         localPlayer.enabled = false;
-        localPlayer.transform.position = spawnToGame[spawnPos].transform.position;
-        localPlayer.transform.rotation = spawnToGame[spawnPos].transform.rotation;
+        localPlayer.transform.position = spawnToGame[spawnPos].position;
+        localPlayer.transform.rotation = spawnToGame[spawnPos].rotation;
         localPlayer.enabled = true;
 
         AudioManager.instance.PlaySound2D(fxStart);
