@@ -70,10 +70,10 @@ public class Chat : Photon.MonoBehaviour
 
     public void AddMessage(string text, PhotonPlayer player)
     {
-        GameObject go = (GameObject)Instantiate(prefabMSG.gameObject);
+        GameObject go = (GameObject)Instantiate(prefabMSG);
         go.transform.SetParent(transform, false);
         go.transform.GetComponent<Text>().text = text;
-        go.gameObject.GetComponent<Text>().color = player == PhotonNetwork.player ? Color.green : Color.white;
+        go.GetComponent<Text>().color = player == PhotonNetwork.player ? Color.green : Color.white;
         Destroy(go, 13);
     }
 }

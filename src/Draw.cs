@@ -222,7 +222,7 @@ public class Draw : MonoBehaviour {
                         {
                             hitInfo.collider.gameObject.GetComponent<VoitPlane>().Vote();
                             canVote = false;
-                            moneta.gameObject.SetActive(false);
+                            moneta.SetActive(false);
                         }
                         break;
                 }

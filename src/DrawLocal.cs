@@ -280,7 +280,7 @@ public class DrawLocal : MonoBehaviour
                         {
                             hit.collider.gameObject.GetComponent<VoitPlane>().Vote();
                             canVote = false;
-                            moneta.gameObject.SetActive(false);
+                            moneta.SetActive(false);
                         }
                         break;
                 }
@@ -310,7 +310,7 @@ public class DrawLocal : MonoBehaviour
 
                 if (Type == BrushType.Voiting)
                 {
-                    if (moneta.gameObject.activeSelf)
+                    if (moneta.activeSelf)
                     {
                         anim_hand.SetBool("Draw", true);
                     }

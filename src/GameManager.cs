@@ -421,12 +421,12 @@ public class GameManager : Photon.PunBehaviour {
         skinIndex = ZPlayerPrefs.GetInt("skinIndex");
         skinName.text = skinNameList[skinIndex];
         if (ZPlayerPrefs.GetInt(skinKey[skinIndex].ToString()) == skinOwne[skinIndex]) {
-            buttonBuy.gameObject.SetActive(false);
-            buttonSelect.gameObject.SetActive(true);
+            buttonBuy.SetActive(false);
+            buttonSelect.SetActive(true);
         }
         else {
-            buttonSelect.gameObject.SetActive(false);
-            buttonBuy.gameObject.SetActive(true);
+            buttonSelect.SetActive(false);
+            buttonBuy.SetActive(true);
             buttonBuy.transform.GetChild(0).GetComponent<Text>().text = skinCost[skinIndex].ToString();
         }
 
@@ -801,12 +801,12 @@ public class GameManager : Photon.PunBehaviour {
         playerMenu.GetComponent<SkinnedMeshRenderer>().material.mainTexture = skinList[id];
         skinName.text = skinNameList[id];
         if (ZPlayerPrefs.GetInt(skinKey[id].ToString()) == skinOwne[id]) {
-            buttonBuy.gameObject.SetActive(false);
-            buttonSelect.gameObject.SetActive(true);
+            buttonBuy.SetActive(false);
+            buttonSelect.SetActive(true);
         }
         else {
-            buttonSelect.gameObject.SetActive(false);
-            buttonBuy.gameObject.SetActive(true);
+            buttonSelect.SetActive(false);
+            buttonBuy.SetActive(true);
             buttonBuy.transform.GetChild(0).GetComponent<Text>().text = skinCost[id].ToString();
         }
     }

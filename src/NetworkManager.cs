@@ -111,7 +111,7 @@ public class LevelManager : Photon.MonoBehaviour
             GameManager.singleton.tPlayerInRoom.text = Language.Get("INFPLAYERS") + ": " + PhotonNetwork.playerList.Length.ToString() + "/12";
             Spawner();
             messagesGUI.text = string.Empty;
-            WinnerPanel.gameObject.SetActive(false);
+            WinnerPanel.SetActive(false);
             GameManager.singleton.Theme.text = string.Empty;
         }
         else
@@ -124,7 +124,7 @@ public class LevelManager : Photon.MonoBehaviour
     #region Spawn
     protected void Spawner()
     {
-        Transform _spawnPoint = spawnToLobby[(Random.Range(0, spawnToLobby.Length))];
+        Transform _spawnPoint = spawnToLobby[Random.Range(0, spawnToLobby.Length)];
 
         int ID = (int)PhotonNetwork.player.CustomProperties["pers"] + 1;
 
@@ -322,11 +322,11 @@ public class LevelManager : Photon.MonoBehaviour
                     {
                         if (PhotonNetwork.playerList.Length < 4)
                         {
-                            GameManager.singleton.MinPlayerInfoPanel.gameObject.SetActive(true);
+                            GameManager.singleton.MinPlayerInfoPanel.SetActive(true);
                         }
                         else
                         {
-                            GameManager.singleton.MinPlayerInfoPanel.gameObject.SetActive(false);
+                            GameManager.singleton.MinPlayerInfoPanel.SetActive(false);
                         }
 
                         if (PhotonNetwork.isMasterClient)
@@ -375,9 +375,9 @@ public class LevelManager : Photon.MonoBehaviour
             #region COUNTDOWN
             case LState.COUNTDOWN:
                 {
-                    if (GameManager.singleton.MinPlayerInfoPanel.gameObject.activeSelf)
+                    if (GameManager.singleton.MinPlayerInfoPanel.activeSelf)
                     {
-                        GameManager.singleton.MinPlayerInfoPanel.gameObject.SetActive(false);
+                        GameManager.singleton.MinPlayerInfoPanel.SetActive(false);
                     }
 
                     
@@ -471,7 +471,7 @@ public class LevelManager : Photon.MonoBehaviour
 
                         localPlayer.draw.SetTool(0);
 
-                        localPlayer.draw.moneta.gameObject.SetActive(true);
+                        localPlayer.draw.moneta.SetActive(true);
 
                         localPlayer.draw.Type = BrushType.Voiting;
 
@@ -561,7 +561,7 @@ public class LevelManager : Photon.MonoBehaviour
                         //Получаем текущую текстуру самого себя:
                         TakeScreen();
 
-                        WinnerPanel.gameObject.SetActive(false);
+                        WinnerPanel.SetActive(false);
                         TL = false;
                         TG = false;
                         Voiting = false;
@@ -579,7 +579,7 @@ public class LevelManager : Photon.MonoBehaviour
                         localPlayer.draw.Bomb();
 
                         GameManager.singleton.tPlayerInRoom.gameObject.SetActive(true);
-                        GameManager.singleton.Timer.gameObject.SetActive(false);
+                        GameManager.singleton.Timer.SetActive(false);
 
                         Finished = true;
 
@@ -700,7 +700,7 @@ public class LevelManager : Photon.MonoBehaviour
     void canVoit()
     {
         localPlayer.draw.canVote = true;
-        localPlayer.draw.moneta.gameObject.SetActive(true);
+        localPlayer.draw.moneta.SetActive(true);
 
     }
 
@@ -739,9 +739,9 @@ public class LevelManager : Photon.MonoBehaviour
 
         localPlayer.draw.canVote = false;
 
-        localPlayer.draw.moneta.gameObject.SetActive(false);
+        localPlayer.draw.moneta.SetActive(false);
 
-        WinnerPanel.gameObject.SetActive(true);
+        WinnerPanel.SetActive(true);
         WinnerPlane.GetComponent<Renderer>().material.mainTexture = GetPlayer(p).draw.textureNew;
         WinnerPlane.GetComponent<VoitPlane>().p = GetPlayer(p);
         WinnerText.text = GetPlayer(p).photonView.owner.NickName;

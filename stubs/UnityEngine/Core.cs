@@ -101,11 +101,6 @@ namespace UnityEngine
                 AddComponent(t);
         }
 
-        public GameObject gameObject
-        {
-            get { return this; }
-        }
-
         public bool activeSelf
         {
             get { return active; }
