@@ -126,7 +126,7 @@ public class GameManager : Photon.PunBehaviour {
     Transform panel;
 
     // UI LOBBY
-    System.Collections.Generic.List<GameObject> serverList;
+    List<GameObject> serverList;
     GameObject scroll;
     GameObject selectedObject;
     Color unselectedColor;
